@@ -498,7 +498,7 @@ namespace Galderex.Devices.ZK
         {
             checkConnection();
             int i = -1;
-            bool success = Device.GetDeviceInfo(DeviceNumber, (int)ZKDeviceInfoCode.DateFormat, ref i);
+            bool success = Device.GetDeviceInfo(DeviceNumber, (int)ZKDeviceInfoCode.TimeFormat, ref i);
             if (!success)
                 throw new DeviceConnectionException((int)ZKErrorCode.GetDateFormatError, "Unable to get date format value.");
             return new ZKDateFormat(i);
@@ -507,7 +507,7 @@ namespace Galderex.Devices.ZK
         public void SetDateFormat(ZKDateFormat format)
         {
             checkConnection();
-            bool success = Device.SetDeviceInfo(DeviceNumber, (int)ZKDeviceInfoCode.DateFormat, format.DeviceValue);
+            bool success = Device.SetDeviceInfo(DeviceNumber, (int)ZKDeviceInfoCode.TimeFormat, format.DeviceValue);
             if (!success)
                 throw new DeviceConnectionException((int)ZKErrorCode.SetDateFormatError, "Unable update date format");
         }
@@ -1351,6 +1351,56 @@ namespace Galderex.Devices.ZK
         }
 
         /// <summary>
+        /// Starts one capture on the terminal and waits until an enroll event sets the result: 0 is
+        /// success, any other result throws. The token cancels the capture, and so does
+        /// FP_ENROLLMENT_TIMEOUT, which then throws.
+        /// </summary>
+        private void Enroll(ZKUser user, int index, bool duress, CancellationToken cancellationToken)
+        {
+            checkConnection();
+            Device.OnEnrollFingerEx += Device_OnEnrollFingerEx;
+            Device.OnEnrollFinger += Device_OnEnrollFinger;
+            try
+            {
+                Device.RegEvent(DeviceNumber, 65535);
+                _FPRegistration = true;
+                _EnrollingResult = -1;
+                Device.CancelOperation();
+                bool success;
+                if (IsTFTMachine)
+                    success = Device.StartEnrollEx(user.ID, index, (int)(duress ? FlagType.Duress : FlagType.Legal));
+                else
+                    success = Device.StartEnroll(user.ID.AsInt(), index);
+                if (!success)
+                    throw new DeviceException((int)ZKErrorCode.EnrollError, GetZkError(), "Unable to start enrollment");
+                Device.StartIdentify();
+                DateTime timeout = DateTime.Now.AddSeconds(FP_ENROLLMENT_TIMEOUT);
+                while (_EnrollingResult == -1)
+                {
+                    if (cancellationToken.IsCancellationRequested)
+                    {
+                        Device.CancelOperation();
+                        cancellationToken.ThrowIfCancellationRequested();
+                    }
+                    if (DateTime.Now > timeout)
+                    {
+                        Device.CancelOperation();
+                        throw new DeviceException((int)ZKErrorCode.EnrollTimeout, "Enrollment timed out");
+                    }
+                    cancellationToken.WaitHandle.WaitOne(100);
+                }
+                if (_EnrollingResult != 0)
+                    throw new DeviceException((int)ZKErrorCode.EnrollError, _EnrollingResult, "Enrollment failed");
+            }
+            finally
+            {
+                _FPRegistration = false;
+                Device.OnEnrollFingerEx -= Device_OnEnrollFingerEx;
+                Device.OnEnrollFinger -= Device_OnEnrollFinger;
+            }
+        }
+
+        /// <summary>
         /// Takes a 1-based finger number from 1 to 10 and uses slot fpIndex − 1 on the terminal, so
         /// finger 1 is slot 0. Any template already in the slot is deleted first, then Enroll runs
         /// the capture. If Enroll returns, the slot is read back and an entry is appended to
@@ -1653,7 +1703,7 @@ namespace Galderex.Devices.ZK
                 throw new Exception("This devices does not have Fingerprint reader.");
             int dec = 0;
             checkConnection();
-            bool success = Device.GetDeviceInfo(DeviceNumber, (int)ZKDeviceInfoCode.DisplayRecognitionScore, ref dec);
+            bool success = Device.GetDeviceInfo(DeviceNumber, (int)ZKDeviceInfoCode.DisplayMatchScore, ref dec);
             if (!success)
                 throw new DeviceConnectionException((int)ZKErrorCode.CanNotGetRecognitionScore, "Unable to get recognition score display option");
             return IntToBool(dec);
@@ -1667,7 +1717,7 @@ namespace Galderex.Devices.ZK
                 throw new Exception("This devices does not have Fingerprint reader.");
             checkConnection();
             int dec = BoolToInt(display);
-            bool success = Device.SetDeviceInfo(DeviceNumber, (int)ZKDeviceInfoCode.DisplayRecognitionScore, dec);
+            bool success = Device.SetDeviceInfo(DeviceNumber, (int)ZKDeviceInfoCode.DisplayMatchScore, dec);
             if (!success)
                 throw new DeviceConnectionException((int)ZKErrorCode.CanNotSetRecognitionScore, "Unable to set recognition score display option");
         }
@@ -1808,7 +1858,7 @@ namespace Galderex.Devices.ZK
         {
             int voice = -1;
             checkConnection();
-            bool success = Device.GetDeviceInfo(DeviceNumber, (int)ZKDeviceInfoCode.VoiceActive, ref voice);
+            bool success = Device.GetDeviceInfo(DeviceNumber, (int)ZKDeviceInfoCode.AnnouncementEnabled, ref voice);
             if (!success)
                 throw new DeviceConnectionException((int)ZKErrorCode.GetVoiceActiveError, "Unable to retrieve if Voice Enabled setting");
             return IntToBool(voice);
@@ -1818,7 +1868,7 @@ namespace Galderex.Devices.ZK
         {
             int voice = BoolToInt(active);
             checkConnection();
-            bool success = Device.SetDeviceInfo(DeviceNumber, (int)ZKDeviceInfoCode.VoiceActive, voice);
+            bool success = Device.SetDeviceInfo(DeviceNumber, (int)ZKDeviceInfoCode.AnnouncementEnabled, voice);
             if (!success)
                 throw new DeviceConnectionException((int)ZKErrorCode.SetVoiceActiveError, "Unable to set Voice Enabled property.");
         }
