@@ -2545,7 +2545,7 @@ namespace Galderex.Devices.ZK
                     speedString = "1";
                     break;
                 case NetSpeed.S10_F:
-                    speedString = "3";
+                    speedString = "4";
                     break;
                 case NetSpeed.S100_F:
                     speedString = "5";
@@ -3622,7 +3622,8 @@ namespace Galderex.Devices.ZK
         /// </summary>
         private byte[] GetDataFileBytes(DataFileType fileType)
         {
-            string baseFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TimeClockAdmin") + "\\";
+            string baseFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TimeClockAdmin") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(baseFolder);
             string localFileName = GetDataFileName(fileType);
             string localFile = baseFolder + localFileName;
             if (File.Exists(localFile))
@@ -3679,7 +3680,7 @@ namespace Galderex.Devices.ZK
         /// Each supported type maps to a fixed GetDataFile code and file name. Version 9
         /// fingerprint templates and unlisted types fall through to the name-based DownloadFile
         /// overload. The save path is joined by plain concatenation, so it must end with a
-        /// separator, which GetDataFileBytes supplies by appending a backslash.
+        /// separator, which GetDataFileBytes supplies by appending the platform's directory separator.
         /// </summary>
         private void DownloadFile(DataFileType fileType, string localSavePath)
         {
