@@ -3097,6 +3097,7 @@ namespace Galderex.Devices.ZK
             }
             else
             {
+                Enable();
                 throw new DeviceException((int)ZKErrorCode.UnsupportedDevice, "This device is not supported");
             }
             Enable();
