@@ -2786,10 +2786,10 @@ namespace Galderex.Devices.ZK
         }
 
         /// <summary>
-        /// Without ~RFCardOn set the result is Unknown. With it set, CardType 0 gives RFID and 1
-        /// gives the second listed reader type. CardType defaults to 0 when it can't be read, so
-        /// such terminals report RFID. The three flag reads throw if the terminal lacks those
-        /// options.
+        /// Without ~RFCardOn set the result is None, or Unknown while ~MIFARE or ~MIFAREID is set.
+        /// With ~RFCardOn set, CardType 0 gives RFID and 1 gives the second listed reader type.
+        /// CardType defaults to 0 when it can't be read, so such terminals report RFID. The three
+        /// flag reads throw if the terminal lacks those options.
         /// </summary>
         public ZKCardReaderType GetCardReaderType()
         {
@@ -2806,7 +2806,7 @@ namespace Galderex.Devices.ZK
 
                 return ZKCardReaderType.Unknown;
             }
-            return ZKCardReaderType.Unknown;
+            return mifare || mifareId ? ZKCardReaderType.Unknown : ZKCardReaderType.None;
         }
 
 
