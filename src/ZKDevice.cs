@@ -2685,9 +2685,9 @@ namespace Galderex.Devices.ZK
 
                 // BiometricVersion is colon-separated, and zero-based index i matches character
                 // position i+1 of BiometricType. Index 1 holds the fingerprint algorithm version,
-                // index 2 the face version and index 8 the palm version. For "0:10:7", a terminal
-                // with fingerprint and face readers gets "10" and "7"; the palm version stays
-                // unset because there is no index 8.
+                // index 2 the face version (index 9 for a face marked only at position 10) and index
+                // 8 the palm version. For "0:10:7", a terminal with fingerprint and face readers gets
+                // "10" and "7"; the palm version stays unset because there is no index 8.
                 string biometricVersion;
                 success = Device.GetSysOption(DeviceNumber, "BiometricVersion", out biometricVersion);
                 if (success)
@@ -2698,7 +2698,7 @@ namespace Galderex.Devices.ZK
                         FingerprintAlgVersion = versions[1];
                     if (HasFaceReader)
                     {
-                        if (versions.Count() > 2 && HasFaceReader)
+                        if (versions.Count() > 2 && typeString[2] == '1')
                             FaceAlgVersion = versions[2];
                         else if (versions.Count() > 9)
                             FaceAlgVersion = versions[9];
