@@ -43,9 +43,9 @@ namespace Galderex.Devices.ZK.Tests
         [Fact]
         public void SearchDeviceListsRegisteredAddresses()
         {
-            Terminals.Create().Register("192.0.2.17", 4370);
+            Terminals.Create().Register("127.0.0.17", 4370);
 
-            Assert.Single(new ZKDevice(LogManager.GetLogger("tests")).SearchDevice(), "192.0.2.17");
+            Assert.Single(new ZKDevice(LogManager.GetLogger("tests")).SearchDevice(), "127.0.0.17");
         }
 
         [Fact]
