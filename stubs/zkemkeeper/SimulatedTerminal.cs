@@ -57,7 +57,6 @@ namespace zkemkeeper
 
         internal string Address { get; private set; }
         internal int Port { get; private set; }
-        private int _LastInternalId;
         private DateTime _Clock = DateTime.Now;
         private DateTime _ClockSetAt = DateTime.UtcNow;
 
@@ -122,7 +121,7 @@ namespace zkemkeeper
             {
                 if (Users.Count >= MaxUsers)
                     return null;
-                user = new User { Id = id, InternalId = ++_LastInternalId };
+                user = new User { Id = id, InternalId = Users.Count == 0 ? 1 : Users.Values.Max(u => u.InternalId) + 1 };
                 Users[id] = user;
             }
             user.Name = name ?? "";
