@@ -435,6 +435,8 @@ namespace Galderex.Devices.ZK
             checkConnection();
             bool success = Device.RestartDevice(DeviceNumber);
             _FPRegistration = false;
+            if (!success)
+                throw new Exception("Unable to restart the device");
         }
 
         /// <summary>
@@ -765,8 +767,8 @@ namespace Galderex.Devices.ZK
                     if (HasPalmReader)
                     {
                         // Fills _PalmTemplates with one table read, and ReadPalmTemplates then
-                        // matches rows to each user. If this read fails it returns false and keeps
-                        // the previous list, which may come from an earlier call.
+                        // matches rows to each user. If this read fails it returns false and no
+                        // palms are assigned.
                         ReadAllPalmTemplates();
                     }
                     // Each successful call yields the next user from the buffer, and false ends
@@ -1417,7 +1419,7 @@ namespace Galderex.Devices.ZK
                 Device.SSR_DelUserTmpExt(DeviceNumber, user.ID.ToString(), fpIndex - 1);
             }
             else
-                Device.SSR_DelUserTmp(DeviceNumber, user.ID.ToString(), fpIndex - 1);
+                Device.DelUserTmp(DeviceNumber, user.ID.AsInt(), fpIndex - 1);
             Enroll(user, fpIndex - 1, duress, cancellationToken);
 
             string pVoirdTmp = "";
@@ -1578,11 +1580,12 @@ namespace Galderex.Devices.ZK
         }
         /// <summary>
         /// Palm rows for all users, filled by ReadAllPalmTemplates and consumed per user by
-        /// ReadPalmTemplates. It stays null until the first successful bulk read.
+        /// ReadPalmTemplates. It is null before the first bulk read and after a failed one.
         /// </summary>
         private IList<RawBioTemplate> _PalmTemplates;
         /// <summary>
-        /// Any exception from the table read is swallowed and reported as false.
+        /// Any exception from the table read is swallowed and reported as false, and the list from an
+        /// earlier read is dropped.
         /// </summary>
         public bool ReadAllPalmTemplates()
         {
@@ -1601,6 +1604,7 @@ namespace Galderex.Devices.ZK
             }
             catch
             {
+                _PalmTemplates = null;
                 return false;
             }
         }
@@ -1641,7 +1645,7 @@ namespace Galderex.Devices.ZK
             try
             {
                 Disable();
-                if (!Device.SSR_SetDeviceData(1, "Pers_Biotemplate", data, string.Empty))
+                if (!Device.SSR_SetDeviceData(DeviceNumber, "Pers_Biotemplate", data, string.Empty))
                     throw new DeviceException((int)ZKErrorCode.UnableToUpdateTemplate, $"Error occurred while updating Palm templates. {GetZkError()}");
             }
             catch (Exception ex)
@@ -2312,7 +2316,7 @@ namespace Galderex.Devices.ZK
         {
             if (DeviceGeneration == ZKDeviceGeneration.Galderex)
                 SetSysOption("DisablePushFunOn", !enable);
-            IsRebootRequired = false;
+            IsRebootRequired = true;
         }
 
         /// <summary>
@@ -3592,7 +3596,8 @@ namespace Galderex.Devices.ZK
                 GeRawFingerprintsV10();
                 return;
             }
-            Device.ReadFile(DeviceNumber, deviceFileName, localSavePath);
+            if (!Device.ReadFile(DeviceNumber, deviceFileName, localSavePath))
+                throw new DeviceException((int)ZKErrorCode.UnableToPullData, GetZkError(), "Unable to download a file from device");
         }
 
         public void UploadFile(string fileName)
@@ -3614,6 +3619,8 @@ namespace Galderex.Devices.ZK
             if (!success)
                 throw new DeviceException((int)ZKErrorCode.FirmwareUploadError, GetZkError(), "Unable to upload a firmware file to Device");
             success = Device.RestartDevice(DeviceNumber);
+            if (!success)
+                throw new Exception("Unable to restart the device");
         }
 
         /// <summary>
@@ -3641,6 +3648,8 @@ namespace Galderex.Devices.ZK
         public List<ZKUser> GetRawUsers()
         {
             byte[] usersData = GetDataFileBytes(DataFileType.User);
+            if (usersData == null)
+                throw new DeviceException((int)ZKErrorCode.UnableToPullData, "Unable to download the user file");
             var res = ParseUsers(usersData);
             return res;
         }
@@ -3652,6 +3661,8 @@ namespace Galderex.Devices.ZK
         public List<RawFpTemplate10> GeRawFingerprintsV10()
         {
             byte[] templatesData = GetDataFileBytes(DataFileType.FingerprintTemplates);
+            if (templatesData == null)
+                throw new DeviceException((int)ZKErrorCode.UnableToPullData, "Unable to download the fingerprint file");
             return ParseFingerprintTemplates10(templatesData);
         }
 

@@ -107,6 +107,7 @@ namespace Galderex.Devices.ZK.Tests
                 Directory.CreateDirectory(back);
                 device.DownloadFile("logo.jpg", back);
                 Assert.Equal(data, File.ReadAllBytes(back + "logo.jpg"));
+                Assert.Throws<DeviceException>(() => device.DownloadFile("missing.jpg", back));
 
                 device.UpdateFirmware(local);
                 Assert.True(device.IsRebootRequired);

@@ -143,6 +143,7 @@ namespace Galderex.Devices.ZK.Tests
                 "EnableProxyServer", "ProxyServerIP", "ProxyServerPort" }.Select(k => terminal.Options[k]));
             Assert.Equal((false, true, true, "10.2.2.2", 3128), (device.GetWebServerEnabled(), device.GetSslEnabled(),
                 device.GetProxyServerEnabled(), device.GetProxyServerIp(), device.GetProxyServerPort()));
+            device.SetWebServerEnabled(true);
             Assert.True(device.IsRebootRequired);
 
             var other = Terminals.Create();
