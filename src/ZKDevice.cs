@@ -71,7 +71,7 @@ namespace Galderex.Devices.ZK
         /// Progress counters for GetAllUsers, read by GetAllUsersProgress while a download runs.
         /// The done counter is reset to 0 when the download ends or fails.
         /// </summary>
-        private int _DownloadAUsersCounter;
+        private int _DownloadedUsersCounter;
         private int _TotalUsers;
         /// <summary>
         /// Backing field of FingerprintVersion, chosen by LoadFingerprintVersion during Initialize.
@@ -93,11 +93,11 @@ namespace Galderex.Devices.ZK
         public IList<string> SearchDevice()
         {
             string devices;
-            zkemkeeper.CZKEMClass Device = new zkemkeeper.CZKEMClass();
+            zkemkeeper.CZKEMClass client = new zkemkeeper.CZKEMClass();
             string type = "UDP";
             string address = "255.255.255.255";
             int size = 4 * 1024;
-            if (!Device.SearchDevice(type, address, out devices, size))
+            if (!client.SearchDevice(type, address, out devices, size))
                 return new List<string>();
             string[] splitLines = devices.Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
             List<string> deviceIps = new List<string>();
@@ -182,7 +182,7 @@ namespace Galderex.Devices.ZK
         public bool WiFiInstalled { get; private set; }
 
         /// <summary>
-        /// Created in the constructor, then reset and refilled by LoadTemplaceCapacity during
+        /// Created in the constructor, then reset and refilled by LoadTemplateCapacity during
         /// Initialize.
         /// </summary>
         public TemplateLimits TemplateLimits { get; private set; }
@@ -206,7 +206,7 @@ namespace Galderex.Devices.ZK
             Initialize();
         }
 
-        #region Initialzation
+        #region Initialization
 
         /// <summary>
         /// Order matters here. DeviceGeneration is set before SetFirmwareVersion, which branches on
@@ -224,7 +224,7 @@ namespace Galderex.Devices.ZK
             SetPlatformVersion();
 
             LoadSupportedAuthenticationsAndVersions();
-            LoadTemplaceCapacity();
+            LoadTemplateCapacity();
             LoadFingerprintVersion();
             // Stores the terminal's maximum-user counter, which AddUser later compares with the
             // character count of each new ID.
@@ -603,12 +603,12 @@ namespace Galderex.Devices.ZK
 
         public int GetFingerprintsCount()
         {
-            int userCount = -1;
+            int fingerprintCount = -1;
             checkConnection();
-            bool success = Device.GetDeviceStatus(DeviceNumber, (int)ZKCounterType.FingerprintCount, ref userCount);
+            bool success = Device.GetDeviceStatus(DeviceNumber, (int)ZKCounterType.FingerprintCount, ref fingerprintCount);
             if (!success)
                 throw new DeviceConnectionException((int)ZKErrorCode.GetDeviceStatusError, "Unable to retrieve user count.");
-            return userCount;
+            return fingerprintCount;
         }
 
         /// <summary>
@@ -695,16 +695,16 @@ namespace Galderex.Devices.ZK
         {
             if (!IsTFTMachine)
                 throw new DeviceException((int)ZKErrorCode.InvalidUserId, "This device is not supported");
-            string passwd;
-            string cardNumber;
+            string name;
+            string password;
             int privilege;
             bool enabled;
 
-            bool success = Device.SSR_GetUserInfo(DeviceNumber, userId, out passwd, out cardNumber, out privilege, out enabled);
+            bool success = Device.SSR_GetUserInfo(DeviceNumber, userId, out name, out password, out privilege, out enabled);
             if (!success)
                 throw new DeviceException((int)ZKErrorCode.InvalidUserId, "Unable to retrieve user with id " + userId); ;
-            // ReadProximityCardNumber below sets CardNumber again when a card reader exists.
-            ZKUser user = new ZKUser(userId, passwd, true, enabled, new ZKPrivilege(privilege), null, VerificationTypes.Fingerprint, cardNumber);
+            // ReadProximityCardNumber below fills CardNumber when a card reader exists.
+            ZKUser user = new ZKUser(userId, name, true, enabled, new ZKPrivilege(privilege), null, VerificationTypes.Fingerprint, password);
             ReadFingerprints(user);
             ReadProximityCardNumber(user);
             ReadUserFace(user);
@@ -717,7 +717,7 @@ namespace Galderex.Devices.ZK
         /// </summary>
         public string GetAllUsersProgress()
         {
-            return $"{_DownloadAUsersCounter} / {_TotalUsers}";
+            return $"{_DownloadedUsersCounter} / {_TotalUsers}";
         }
         /// <summary>
         /// Downloads every user with their biometric and card data. The terminal is disabled for
@@ -749,7 +749,7 @@ namespace Galderex.Devices.ZK
                 bool enabled = false;
 
                 ZKUser user = null;
-                _DownloadAUsersCounter = 0;
+                _DownloadedUsersCounter = 0;
                 // The total is read before the loop so GetAllUsersProgress can report it while
                 // users download.
                 _TotalUsers = GetUserCount();
@@ -776,7 +776,7 @@ namespace Galderex.Devices.ZK
                     while (Device.SSR_GetAllUserInfo(DeviceNumber, out userIdStr, out name, out pass, out privilege, out enabled))
                     {
                         _Logger.Debug("Downloading User " + userIdStr);
-                        _DownloadAUsersCounter++;
+                        _DownloadedUsersCounter++;
                         user = new ZKUser(userIdStr, name, true, enabled, new ZKPrivilege(privilege), null, VerificationTypes.Fingerprint, pass);
                         ReadFingerprints(user);
                         ReadProximityCardNumber(user);
@@ -803,7 +803,7 @@ namespace Galderex.Devices.ZK
                         user = new ZKUser(userIdInt.ToString(), name, true, enabled, new ZKPrivilege(privilege), null, VerificationTypes.Fingerprint, pass);
                         if (user != null)
                         {
-                            _DownloadAUsersCounter++;
+                            _DownloadedUsersCounter++;
                             ReadFingerprints(user);
                             ReadProximityCardNumber(user);
                             users.Add(user);
@@ -816,12 +816,12 @@ namespace Galderex.Devices.ZK
                 // Enables the terminal and resets progress before rethrowing, so a failed download
                 // doesn't leave the terminal disabled.
                 Enable();
-                _DownloadAUsersCounter = 0;
+                _DownloadedUsersCounter = 0;
                 _Logger.Error(ex, "Error occurred while downloading users");
                 throw;
             }
             Enable();
-            _DownloadAUsersCounter = 0;
+            _DownloadedUsersCounter = 0;
             return users;
         }
 
@@ -831,8 +831,8 @@ namespace Galderex.Devices.ZK
         /// </summary>
         private void CheckAndCorrectTCPPort()
         {
-            string udpPort = GetSysOption("TCPPort");
-            if (udpPort == "" || udpPort == "4370")
+            string tcpPort = GetSysOption("TCPPort");
+            if (tcpPort == "" || tcpPort == "4370")
                 return;
             SetSysOption("TCPPort", 4370);
         }
@@ -1005,20 +1005,20 @@ namespace Galderex.Devices.ZK
             if (!user.Validate())
                 throw new Exception("Some User parameters are invalid");
 
+            string sIdName = "";
             string sIdPassword = "";
-            string sIdCard = "";
             int iIdPrivilege = 0;
             bool bIdEnabled = false;
             // TFT terminals look the user up by string ID and others by integer ID. A successful
             // lookup means the ID is already taken, so the add is refused.
             if (IsTFTMachine)
             {
-                if (Device.SSR_GetUserInfo(DeviceNumber, user.ID.ToString(), out sIdPassword, out sIdCard, out iIdPrivilege, out bIdEnabled))
+                if (Device.SSR_GetUserInfo(DeviceNumber, user.ID.ToString(), out sIdName, out sIdPassword, out iIdPrivilege, out bIdEnabled))
                     throw new Exception("User already exists in the device");
             }
             else
             {
-                if (Device.GetUserInfo(DeviceNumber, user.ID.AsInt(), ref sIdPassword, ref sIdCard, ref iIdPrivilege, ref bIdEnabled))
+                if (Device.GetUserInfo(DeviceNumber, user.ID.AsInt(), ref sIdName, ref sIdPassword, ref iIdPrivilege, ref bIdEnabled))
                     throw new Exception("User already exists in the device");
             }
             if (HasCardReader)
@@ -1057,20 +1057,20 @@ namespace Galderex.Devices.ZK
             if (!(user is ZKUser))
                 throw new Exception("User is not a ZKUser");
             bool success;
+            string sIdName = "";
             string sIdPassword = "";
-            string sIdCard = "";
             int iIdPrivilege = 0;
             bool bIdEnabled = false;
             if (IsTFTMachine)
             {
 
                 if (!Device.SSR_GetUserInfo(DeviceNumber, user.ID.ToString(),
-                        out string sTmpPassword, out string sTmpName, out int privilege, out bool enabled))
+                        out string sTmpName, out string sTmpPassword, out int privilege, out bool enabled))
                     throw new Exception("User does exists in the device");
             }
             else
             {
-                if (!Device.GetUserInfo(DeviceNumber, user.ID.AsInt(), ref sIdPassword, ref sIdCard, ref iIdPrivilege, ref bIdEnabled))
+                if (!Device.GetUserInfo(DeviceNumber, user.ID.AsInt(), ref sIdName, ref sIdPassword, ref iIdPrivilege, ref bIdEnabled))
                     throw new Exception("User does exists in the device");
             }
 
@@ -1195,13 +1195,13 @@ namespace Galderex.Devices.ZK
         public void DeleteUser(string id)
         {
             checkConnection();
+            string sIdName = "";
             string sIdPassword = "";
-            string sIdCard = "";
             int iIdPrivilege = 0;
             bool bIdEnabled = false;
             if (IsTFTMachine)
             {
-                if (!Device.SSR_GetUserInfo(DeviceNumber, id, out sIdPassword, out sIdCard, out iIdPrivilege, out bIdEnabled))
+                if (!Device.SSR_GetUserInfo(DeviceNumber, id, out sIdName, out sIdPassword, out iIdPrivilege, out bIdEnabled))
                     throw new Exception("User " + id + " does not exists in the device.");
                 if (!Device.SSR_DeleteEnrollData(DeviceNumber, id, 12))
                     throw new DeviceConnectionException((int)ZKErrorCode.CanNotDeleteUserData, "Unable to delete user.");
@@ -1212,7 +1212,7 @@ namespace Galderex.Devices.ZK
                 int idInt;
                 if (!int.TryParse(id, out idInt))
                     throw new DeviceException((int)ZKErrorCode.CanNotParseId, "Unable to convert user id to integer");
-                if (!Device.GetUserInfo(DeviceNumber, idInt, ref sIdPassword, ref sIdCard, ref iIdPrivilege, ref bIdEnabled))
+                if (!Device.GetUserInfo(DeviceNumber, idInt, ref sIdName, ref sIdPassword, ref iIdPrivilege, ref bIdEnabled))
                     throw new Exception("User does exists in the device.");
                 if (!Device.DeleteEnrollData(DeviceNumber, idInt, DeviceNumber, (int)ZKEnrollDataType.ErollAll))
                     throw new DeviceConnectionException((int)ZKErrorCode.CanNotDeleteUserData, "Unable to delete user.");
@@ -1422,21 +1422,21 @@ namespace Galderex.Devices.ZK
                 Device.DelUserTmp(DeviceNumber, user.ID.AsInt(), fpIndex - 1);
             Enroll(user, fpIndex - 1, duress, cancellationToken);
 
-            string pVoirdTmp = "";
+            string template = "";
             int fLength = 0;
             int flag = 0;
             if (IsTFTMachine)
             {
-                Device.GetUserTmpExStr(DeviceNumber, user.ID.ToString(), fpIndex - 1, out flag, out pVoirdTmp, out fLength);
+                Device.GetUserTmpExStr(DeviceNumber, user.ID.ToString(), fpIndex - 1, out flag, out template, out fLength);
             }
             else
             {
-                Device.GetUserTmpStr(DeviceNumber, user.ID.AsInt(), fpIndex - 1, ref pVoirdTmp, ref fLength);
+                Device.GetUserTmpStr(DeviceNumber, user.ID.AsInt(), fpIndex - 1, ref template, ref fLength);
             }
             user.Fingerprints.Add(new ZKFingerprint()
             {
                 Index = fpIndex - 1,
-                Template = pVoirdTmp,
+                Template = template,
                 Version = FingerprintVersion
             });
         }
@@ -1619,11 +1619,11 @@ namespace Galderex.Devices.ZK
                 return false;
 
             var palmsPerUser = _PalmTemplates.Where(t => t.UserId == user.ID).ToArray();
-            var paSomeCount = palmsPerUser.Count();
-            if (palmsPerUser == null || paSomeCount == 0)
+            var palmCount = palmsPerUser.Count();
+            if (palmsPerUser == null || palmCount == 0)
                 return false;
-            user.Palm = new string[paSomeCount];
-            for (int i = 0; i < paSomeCount; i++)
+            user.Palm = new string[palmCount];
+            for (int i = 0; i < palmCount; i++)
             {
                 user.Palm[i] = palmsPerUser[i].Template;
             }
@@ -2138,14 +2138,14 @@ namespace Galderex.Devices.ZK
         /// </summary>
         public void SetEthernetIpType(IpType ipType)
         {
-            string ip;
+            string dhcp;
             if (ipType == IpType.Dynamic)
-                ip = "1";
+                dhcp = "1";
             else if (ipType == IpType.Static)
-                ip = "0";
+                dhcp = "0";
             else
                 throw new DeviceConnectionException((int)ZKErrorCode.InvalidIpType, "Invalid IP mode");
-            SetSysOption("DHCP", ip);
+            SetSysOption("DHCP", dhcp);
         }
 
         public string GetEthernetIPAddress()
@@ -2223,14 +2223,14 @@ namespace Galderex.Devices.ZK
 
         public void SetWiFiIpType(IpType ipType)
         {
-            string ip;
+            string dhcp;
             if (ipType == IpType.Dynamic)
-                ip = "1";
+                dhcp = "1";
             else if (ipType == IpType.Static)
-                ip = "0";
+                dhcp = "0";
             else
                 throw new DeviceConnectionException((int)ZKErrorCode.InvalidIpType, "Invalid IP mode");
-            SetSysOption("WirelessDHCP", ip);
+            SetSysOption("WirelessDHCP", dhcp);
         }
 
         public string GetWiFiIPAddress()
@@ -2385,10 +2385,10 @@ namespace Galderex.Devices.ZK
         /// </summary>
         public WebServerMode GetWebServerMode()
         {
-            string url = GetSysOption("WebServerURLModel");
-            if (url == "0")
+            string mode = GetSysOption("WebServerURLModel");
+            if (mode == "0")
                 return WebServerMode.Ip;
-            if (url == "1")
+            if (mode == "1")
                 return WebServerMode.Url;
             return WebServerMode.Unknow;
         }
@@ -2757,7 +2757,7 @@ namespace Galderex.Devices.ZK
         /// the option can't be read, face and fingerprint counts come from the capacity counters
         /// and the palm count keeps its reset value.
         /// </summary>
-        private void LoadTemplaceCapacity()
+        private void LoadTemplateCapacity()
         {
             TemplateLimits.Reset();
             string typeString;
@@ -3241,16 +3241,16 @@ namespace Galderex.Devices.ZK
             string playBellInterval = "";
             string useNewBell = "";
             string isSupportAlarmExt = "";
-            string LockFunOn = "";
+            string lockFunOn = "";
             if (!Device.GetSysOption(DeviceNumber, "playBellInterval", out playBellInterval))
                 return false;
             if (!Device.GetSysOption(DeviceNumber, "isUseNewBell", out useNewBell))
                 return false;
             if (!Device.GetSysOption(DeviceNumber, "isSupportAlarmExt", out isSupportAlarmExt))
                 return false;
-            if (!Device.GetSysOption(DeviceNumber, "~LockFunOn", out LockFunOn))
+            if (!Device.GetSysOption(DeviceNumber, "~LockFunOn", out lockFunOn))
                 return false;
-            if (playBellInterval == "1" && useNewBell == "1" && isSupportAlarmExt == "1" && LockFunOn == "0")
+            if (playBellInterval == "1" && useNewBell == "1" && isSupportAlarmExt == "1" && lockFunOn == "0")
                 return true;
             return false;
         }
@@ -3433,9 +3433,9 @@ namespace Galderex.Devices.ZK
         "bellsinfo","bellsched","bellschedule","bellschs",
         "bellscheds","bellschedules"
         };
-            foreach (var Name in names)
+            foreach (var name in names)
             {
-                Device.SSR_GetDeviceData(DeviceNumber, out var TmpData, 3500000, Name, "*", "", string.Empty);
+                Device.SSR_GetDeviceData(DeviceNumber, out var TmpData, 3500000, name, "*", "", string.Empty);
             }
             var success = Device.SSR_DeleteDeviceData(DeviceNumber, "BELL_INFO", $"{bell.Index}", "");
             if (!success)
