@@ -445,7 +445,7 @@ namespace Galderex.Devices.ZK
         /// </summary>
         private void RefreshData()
         {
-            bool success = Device.RefreshData(DeviceNumber);
+            Device.RefreshData(DeviceNumber);
         }
 
         public string GetCommunicationAdaptorType()
@@ -475,8 +475,7 @@ namespace Galderex.Devices.ZK
                 throw new DeviceConnectionException((int)ZKErrorCode.GetDateTimeError, "Unable retrieve the date and time value.");
             if (year == -1 || month == -1 || day == -1 || hour == -1 || minute == -1 || second == -1)
                 throw new DeviceConnectionException((int)ZKErrorCode.InvalidDateTimeValue, "Some date values were not retrieved.");
-            DateTime result = new DateTime(year, month, day, hour, minute, second);
-            return result;
+            return new DateTime(year, month, day, hour, minute, second);
         }
 
         /// <summary>
@@ -617,7 +616,6 @@ namespace Galderex.Devices.ZK
         /// </summary>
         public int GetMaxUserAllowed()
         {
-            checkConnection();
             int count = 0;
             checkConnection();
             bool success = Device.GetDeviceStatus(DeviceNumber, (int)ZKCounterType.MaximumUser, ref count);
@@ -628,7 +626,6 @@ namespace Galderex.Devices.ZK
 
         public int GetMaxFingerprintsAllowed()
         {
-            checkConnection();
             int count = 0;
             checkConnection();
             bool success = Device.GetDeviceStatus(DeviceNumber, (int)ZKCounterType.MaximumFingerprint, ref count);
@@ -702,7 +699,7 @@ namespace Galderex.Devices.ZK
 
             bool success = Device.SSR_GetUserInfo(DeviceNumber, userId, out name, out password, out privilege, out enabled);
             if (!success)
-                throw new DeviceException((int)ZKErrorCode.InvalidUserId, "Unable to retrieve user with id " + userId); ;
+                throw new DeviceException((int)ZKErrorCode.InvalidUserId, "Unable to retrieve user with id " + userId);
             // ReadProximityCardNumber below fills CardNumber when a card reader exists.
             ZKUser user = new ZKUser(userId, name, true, enabled, new ZKPrivilege(privilege), null, VerificationTypes.Fingerprint, password);
             ReadFingerprints(user);
@@ -871,19 +868,15 @@ namespace Galderex.Devices.ZK
         {
             byte[] pwd = new byte[8];
             byte[] name = new byte[24];
-            byte[] cardNum = new byte[8];
             byte[] reserved = new byte[24];
-            SSR_User userStruct = new SSR_User();
-            userStruct = (SSR_User)Raw.RawDeserialize(userByte, typeof(SSR_User));
+            SSR_User userStruct = (SSR_User)Raw.RawDeserialize(userByte, typeof(SSR_User));
             Array.Copy(userByte, 3, pwd, 0, 8);
             Array.Copy(userByte, 11, name, 0, 24);
-            Array.Copy(userByte, 40, cardNum, 0, 8);
             Array.Copy(userByte, 48, reserved, 0, 24);
             string password = ByteArrayToString(pwd);
             string strName = ByteArrayToString(name);
 
             string strCardNumber = ByteArrayToString(reserved);
-            string str = ByteArrayToString(cardNum);
             byte privVal = userStruct.Privilege;
             long? card = 0;
             // Bytes 35–38 form a little-endian 32-bit card value, where byte i is weighted
@@ -943,12 +936,7 @@ namespace Galderex.Devices.ZK
         {
             if (FingerprintVersion != ZKFingerprintVersion.VER9)
                 throw new Exception("Wrong fingerprint algorithm version");
-            RawFpTemplate9 structs = new RawFpTemplate9();
-            structs = (RawFpTemplate9)Raw.RawDeserialize(templBuf, typeof(RawFpTemplate9));
-            byte[] templ = new byte[602];
-            Array.Copy(templBuf, 6, templ, 0, 602);
-            string template1 = BitConverter.ToString(templ).Replace("-", "");
-            return structs;
+            return (RawFpTemplate9)Raw.RawDeserialize(templBuf, typeof(RawFpTemplate9));
         }
 
         /// <summary>
@@ -1641,14 +1629,13 @@ namespace Galderex.Devices.ZK
             if (palmTemplates == null || palmTemplates.Count() == 0)
                 return;
             string data = GetPalmDataTableData(palmTemplates);
-            StringBuilder sb = new StringBuilder();
             try
             {
                 Disable();
                 if (!Device.SSR_SetDeviceData(DeviceNumber, "Pers_Biotemplate", data, string.Empty))
                     throw new DeviceException((int)ZKErrorCode.UnableToUpdateTemplate, $"Error occurred while updating Palm templates. {GetZkError()}");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw new DeviceException((int)ZKErrorCode.UnableToUpdateTemplate, "Error occurred while updating Palm templates.");
             }
@@ -1995,7 +1982,7 @@ namespace Galderex.Devices.ZK
             string stateName = string.Empty;
             int autoChange = -1;
             string autoChangeTime = string.Empty;
-            var success = Device.SSR_GetShortkey(index, ref keyFunction, ref stateCode, ref stateName, ref autoChange, ref autoChangeTime);
+            Device.SSR_GetShortkey(index, ref keyFunction, ref stateCode, ref stateName, ref autoChange, ref autoChangeTime);
             return new FKey()
             {
                 KeyIndex = index,
@@ -3435,7 +3422,7 @@ namespace Galderex.Devices.ZK
         };
             foreach (var name in names)
             {
-                Device.SSR_GetDeviceData(DeviceNumber, out var TmpData, 3500000, name, "*", "", string.Empty);
+                Device.SSR_GetDeviceData(DeviceNumber, out _, 3500000, name, "*", "", string.Empty);
             }
             var success = Device.SSR_DeleteDeviceData(DeviceNumber, "BELL_INFO", $"{bell.Index}", "");
             if (!success)
@@ -3492,7 +3479,7 @@ namespace Galderex.Devices.ZK
             if (!cardFormat.IsValid())
                 throw new ValidationException("Some fields of cardFormat object are invalid");
             string str = cardFormat.ToDataRowText() + "\r\n";
-            bool success = Device.SSR_SetDeviceData(this.DeviceNumber, "HID_FORMAT", str, string.Empty);
+            bool success = Device.SSR_SetDeviceData(DeviceNumber, "HID_FORMAT", str, string.Empty);
             if (!success)
                 throw new DeviceException((int)ZKErrorCode.UnableToUpdate, GetZkError(), "Unable to update card format from the device");
         }
@@ -3641,8 +3628,7 @@ namespace Galderex.Devices.ZK
             DownloadFile(fileType, baseFolder);
             if (!File.Exists(baseFolder + GetDataFileName(fileType)))
                 return null;
-            byte[] fileData = File.ReadAllBytes(Path.Combine(baseFolder, localFileName));
-            return fileData;
+            return File.ReadAllBytes(Path.Combine(baseFolder, localFileName));
         }
 
         public List<ZKUser> GetRawUsers()
@@ -3650,8 +3636,7 @@ namespace Galderex.Devices.ZK
             byte[] usersData = GetDataFileBytes(DataFileType.User);
             if (usersData == null)
                 throw new DeviceException((int)ZKErrorCode.UnableToPullData, "Unable to download the user file");
-            var res = ParseUsers(usersData);
-            return res;
+            return ParseUsers(usersData);
         }
 
         /// <summary>
@@ -3684,7 +3669,7 @@ namespace Galderex.Devices.ZK
                 Device.SSR_GetDeviceDataCount(name,
                     string.Empty, string.Empty);
                 Device.SSR_GetDeviceData(DeviceNumber,
-                    out var tmp, 3500000, name, "*", "", string.Empty);
+                    out _, 3500000, name, "*", "", string.Empty);
             }
             
         }
@@ -3981,8 +3966,7 @@ namespace Galderex.Devices.ZK
         /// </summary>
         public void SetSysOption(string optionName, bool value)
         {
-            string s = value ? "1" : "0";
-            SetSysOption(optionName, s);
+            SetSysOption(optionName, value ? "1" : "0");
         }
 
         public void SetSysOption(string optionName, int value)
@@ -4004,12 +3988,12 @@ namespace Galderex.Devices.ZK
             checkConnection();
 
             var messages = new List<ZKDeviceMessage>();
-            var tmp = GetDataFileBytes(DataFileType.Sms);
-            if (tmp == null)
+            var smsBytes = GetDataFileBytes(DataFileType.Sms);
+            if (smsBytes == null)
                 return messages;
-            if (tmp.Length == 0)
+            if (smsBytes.Length == 0)
                 return messages;
-            messages = ParseSms(tmp);
+            messages = ParseSms(smsBytes);
             return messages;
         }
 
@@ -4035,8 +4019,7 @@ namespace Galderex.Devices.ZK
                     temlByte[j] = smsBytes[i * 332 + j];
                 }
                 byte[] data = new byte[321];
-                SSR_SMS sms = new SSR_SMS();
-                sms = (SSR_SMS)Raw.RawDeserialize(temlByte, typeof(SSR_SMS));
+                SSR_SMS sms = (SSR_SMS)Raw.RawDeserialize(temlByte, typeof(SSR_SMS));
                 MessageType type;
                 if (sms.Tag == 0xFD)
                     type = MessageType.Public;
@@ -4052,8 +4035,7 @@ namespace Galderex.Devices.ZK
                 // + 1 this gives second 1, minute 1, hour 0, day index 1 (so day 2), month 1 and
                 // year 2000. A packed day 31 in a shorter month fails in the DateTime constructor
                 // and is rethrown as ErrorParsingItemDateTime.
-                uint timeInt = sms.StartTime;
-                int recordTime = (int)timeInt;
+                int recordTime = (int)sms.StartTime;
                 int second = recordTime % 60;
                 recordTime = recordTime / 60;
                 int minute = recordTime % 60;
@@ -4078,10 +4060,9 @@ namespace Galderex.Devices.ZK
 
                 Array.Copy(temlByte, 11, data, 0, 321);
                 ZKDeviceMessage message = new ZKDeviceMessage(
-                    (int)sms.ID, ByteArrayToString(data),
-                    type, startTime, (int)sms.ValidMinutes);
+                    sms.ID, ByteArrayToString(data),
+                    type, startTime, sms.ValidMinutes);
                 result.Add(message);
-                temlByte = null;
             }
             return result;
         }
