@@ -1191,7 +1191,7 @@ namespace Galderex.Devices.ZK
             {
                 if (!Device.SSR_GetUserInfo(DeviceNumber, id, out sIdName, out sIdPassword, out iIdPrivilege, out bIdEnabled))
                     throw new Exception("User " + id + " does not exists in the device.");
-                if (!Device.SSR_DeleteEnrollData(DeviceNumber, id, 12))
+                if (!Device.SSR_DeleteEnrollData(DeviceNumber, id, (int)ZKEnrollDataType.EnrollAll))
                     throw new DeviceConnectionException((int)ZKErrorCode.CanNotDeleteUserData, "Unable to delete user.");
 
             }
@@ -1202,7 +1202,7 @@ namespace Galderex.Devices.ZK
                     throw new DeviceException((int)ZKErrorCode.CanNotParseId, "Unable to convert user id to integer");
                 if (!Device.GetUserInfo(DeviceNumber, idInt, ref sIdName, ref sIdPassword, ref iIdPrivilege, ref bIdEnabled))
                     throw new Exception("User does exists in the device.");
-                if (!Device.DeleteEnrollData(DeviceNumber, idInt, DeviceNumber, (int)ZKEnrollDataType.ErollAll))
+                if (!Device.DeleteEnrollData(DeviceNumber, idInt, DeviceNumber, (int)ZKEnrollDataType.EnrollAll))
                     throw new DeviceConnectionException((int)ZKErrorCode.CanNotDeleteUserData, "Unable to delete user.");
             }
             Device.RefreshData(DeviceNumber);
@@ -1557,9 +1557,9 @@ namespace Galderex.Devices.ZK
             int type = GetZKBioTypeValue(VerificationTypes.Palm);
             string filter = $"Type={type}" + "\t" + $"Pin={user.ID}";
             int recordsPerUser = GetZKRecordsPerBioTemplates(VerificationTypes.Palm);
-            int recordSize = GetZKTableRecordBufferSize("Pers_Biotemplate");
+            int recordSize = GetZKTableRecordBufferSize(ZKTableNameDictionary.BioData);
             int bufferSize = recordsPerUser * recordSize;
-            IList<RawBioTemplate> bioTemplates = GetRawTableData<RawBioTemplate>("Pers_Biotemplate", filter, bufferSize);
+            IList<RawBioTemplate> bioTemplates = GetRawTableData<RawBioTemplate>(ZKTableNameDictionary.BioData, filter, bufferSize);
             user.Palm = new string[6];
             for (int i = 0; i < 6; i++)
             {
@@ -1583,11 +1583,11 @@ namespace Galderex.Devices.ZK
             int type = GetZKBioTypeValue(VerificationTypes.Palm);
             string filter = $"Type={type}";
             int recordsPerUser = GetZKRecordsPerBioTemplates(VerificationTypes.Palm);
-            int recordSize = GetZKTableRecordBufferSize("Pers_Biotemplate");
+            int recordSize = GetZKTableRecordBufferSize(ZKTableNameDictionary.BioData);
             int bufferSize = recordsPerUser * recordSize;
             try
             {
-                _PalmTemplates = GetRawTableData<RawBioTemplate>("Pers_Biotemplate", filter, bufferSize);
+                _PalmTemplates = GetRawTableData<RawBioTemplate>(ZKTableNameDictionary.BioData, filter, bufferSize);
                 return true;
             }
             catch
@@ -1632,7 +1632,7 @@ namespace Galderex.Devices.ZK
             try
             {
                 Disable();
-                if (!Device.SSR_SetDeviceData(DeviceNumber, "Pers_Biotemplate", data, string.Empty))
+                if (!Device.SSR_SetDeviceData(DeviceNumber, ZKTableNameDictionary.BioData, data, string.Empty))
                     throw new DeviceException((int)ZKErrorCode.UnableToUpdateTemplate, $"Error occurred while updating Palm templates. {GetZkError()}");
             }
             catch (Exception)
@@ -3817,7 +3817,7 @@ namespace Galderex.Devices.ZK
         {
             switch (tableName)
             {
-                case "Pers_Biotemplate":
+                case ZKTableNameDictionary.BioData:
                     return 3500;
                 default:
                     throw new DeviceException((int)ZKErrorCode.InvalidDataTable, "Invalid type of template");
@@ -4021,9 +4021,9 @@ namespace Galderex.Devices.ZK
                 byte[] data = new byte[321];
                 SSR_SMS sms = (SSR_SMS)Raw.RawDeserialize(temlByte, typeof(SSR_SMS));
                 MessageType type;
-                if (sms.Tag == 0xFD)
+                if (sms.Tag == (int)MessageType.Public)
                     type = MessageType.Public;
-                else if (sms.Tag == 0xFE)
+                else if (sms.Tag == (int)MessageType.Private)
                     type = MessageType.Private;
                 else if (sms.Tag == 0xFF)
                     type = MessageType.Public;

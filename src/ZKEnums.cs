@@ -19,7 +19,7 @@ namespace Galderex.Devices.ZK
 
     public enum ZKEnrollDataType
     {
-        ErollAll = 12
+        EnrollAll = 12
     }
 
     public enum FlagType
