@@ -1,5 +1,5 @@
 /*
- * Jobs 9-10: enrolling fingerprints, faces and palms, deleting fingerprints, and reading palm
+ * Enrolling fingerprints, faces and palms, deleting fingerprints, and reading palm
  * templates and device tables.
  */
 using System;

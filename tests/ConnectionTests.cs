@@ -1,5 +1,5 @@
 /*
- * Jobs 1-2: finding terminals, connecting, and the identity and capabilities cached by
+ * Finding terminals, connecting, and the identity and capabilities cached by
  * ConnectAndInitialize.
  */
 using Galderex.Devices;

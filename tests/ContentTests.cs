@@ -1,5 +1,5 @@
 /*
- * Jobs 23, 25 and 27: card formats, short messages, and files and firmware sent to and read from
+ * Card formats, short messages, and files and firmware sent to and read from
  * the terminal, with card format validity and the message tags. GetAllSms downloads a data file.
  */
 using System;

@@ -1,5 +1,5 @@
 /*
- * Jobs 3-5: terminal control, date and time (with the AM/PM option per model and generation), and
+ * Terminal control, date and time (with the AM/PM option per model and generation), and
  * the counters and capacities.
  */
 using System;

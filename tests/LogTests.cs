@@ -1,5 +1,5 @@
 /*
- * Jobs 20-21: attendance punches and administrator records read from and cleared on the terminal,
+ * Attendance punches and administrator records read from and cleared on the terminal,
  * with the rules of the attendance download (skipped IDs, verification codes in both modes).
  */
 using System;

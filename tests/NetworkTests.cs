@@ -1,5 +1,5 @@
 /*
- * Jobs 15-17: wired network, Wi-Fi, web server and proxy settings, with the address checks, net
+ * Wired network, Wi-Fi, web server and proxy settings, with the address checks, net
  * speed codes and generation branches they rest on.
  */
 using System;

@@ -1,5 +1,5 @@
 /*
- * Job 6 (user ID settings) and job 28 (raw options): what is set is read back, and GetSysOption<T>
+ * User ID settings and raw options: what is set is read back, and GetSysOption<T>
  * converts the types it supports.
  */
 using System;

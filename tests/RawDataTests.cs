@@ -1,5 +1,5 @@
 /*
- * Job 11: the user and fingerprint data files parsed into records, and the raw table reads.
+ * The user and fingerprint data files parsed into records, and the raw table reads.
  */
 using System;
 using System.Linq;

@@ -1,5 +1,5 @@
 /*
- * Jobs 22, 24 and 26: bells and their schedules, work codes and access time zones, with the bell
+ * Bells and their schedules, work codes and access time zones, with the bell
  * delay range, the 64-bell limit and the old generation's refusal of work codes.
  */
 using System;

@@ -1,5 +1,5 @@
 /*
- * Jobs 12-14, 18 and 19: biometric, sound and language, function-key, card-reader and punch-state
+ * Biometric, sound and language, function-key, card-reader and punch-state
  * settings, with the ranges and reader checks they rest on.
  */
 using System;

@@ -1,5 +1,5 @@
 /*
- * Jobs 7-8: reading and writing users with their card, fingerprints, face and palm rows, on TFT
+ * Reading and writing users with their card, fingerprints, face and palm rows, on TFT
  * (string ID) and non-TFT (integer ID) terminals, and the refusals of the user calls.
  */
 using System;
