@@ -4013,13 +4013,13 @@ namespace Galderex.Devices.ZK
             int recordsCount = length / 332;
             for (int i = 0; i < recordsCount; i++)
             {
-                byte[] temlByte = new byte[332];
+                byte[] recordBytes = new byte[332];
                 for (int j = 0; j < 332; j++)
                 {
-                    temlByte[j] = smsBytes[i * 332 + j];
+                    recordBytes[j] = smsBytes[i * 332 + j];
                 }
                 byte[] data = new byte[321];
-                SSR_SMS sms = (SSR_SMS)Raw.RawDeserialize(temlByte, typeof(SSR_SMS));
+                SSR_SMS sms = (SSR_SMS)Raw.RawDeserialize(recordBytes, typeof(SSR_SMS));
                 MessageType type;
                 if (sms.Tag == (int)MessageType.Public)
                     type = MessageType.Public;
@@ -4058,7 +4058,7 @@ namespace Galderex.Devices.ZK
                         $"Unable to parse DateTime: {sms.StartTime}", ex);
                 }
 
-                Array.Copy(temlByte, 11, data, 0, 321);
+                Array.Copy(recordBytes, 11, data, 0, 321);
                 ZKDeviceMessage message = new ZKDeviceMessage(
                     sms.ID, ByteArrayToString(data),
                     type, startTime, sms.ValidMinutes);
